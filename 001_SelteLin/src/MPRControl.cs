@@ -9,6 +9,8 @@ namespace SelteLin
 {
 	namespace MPR
 	{
+		public delegate void CoordChangeEventDelegate(object sender, GeoPoint pt);
+		public delegate void ExtraDrawEventDelegate(object sender);
 
 		public class MPRControl : System.Windows.Forms.UserControl
 		{
@@ -187,6 +189,13 @@ namespace SelteLin
 					return;
 
 				base.OnKeyPress(e);
+			}
+
+			protected override bool IsInputKey(Keys keyData)
+			{
+				// The arrow keys pan the map, so they must reach MPRControl_KeyDown.
+				return keyData == Keys.Left || keyData == Keys.Right || keyData == Keys.Up ||
+					keyData == Keys.Down || base.IsInputKey(keyData);
 			}
 
 			protected void MPRControl_KeyDown(object sender,KeyEventArgs e)
