@@ -18,7 +18,7 @@ namespace MPR {
 /// </summary>
 public class MPRDataSet
 {
-	public const int VERSION = 4;
+	const int VERSION = 4;
 
 	DrawClass[] dcs;
 	Layer[] layers;

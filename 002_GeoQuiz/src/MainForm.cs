@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
@@ -13,8 +12,6 @@ namespace GeoQuiz
 		private ComboBox modules;
 		private Button find;
 		private MPRControl map;
-
-		private IContainer components = null;
 
 		public MainForm()
 		{
@@ -78,14 +75,6 @@ namespace GeoQuiz
 			this.top.ResumeLayout(false);
 			this.ResumeLayout(false);
 			this.PerformLayout();
-		}
-
-		protected override void Dispose(bool disposing)
-		{
-			if (disposing && (components != null)) {
-				components.Dispose();
-			}
-			base.Dispose(disposing);
 		}
 
 		private void MainForm_Load(object sender, EventArgs e)
