@@ -107,6 +107,41 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DownloadThatFailsIsReported()
+		{
+			StartServer();
+			bool reported = false;
+			using (DloadForm dialog = new DloadForm())
+			using (System.Windows.Forms.Timer user = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				dialog.Show();
+				ListBox maps = Ui.Find<ListBox>(dialog, "maps");
+				Ui.Pump(() => maps.Items.Contains("river"));
+				server.Kill();
+				server.WaitForExit();
+				server = null;
+				// Plays the user, who closes the error message
+				user.Tick += (sender, e) =>
+				{
+					Form box = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == "Error");
+					if (box != null)
+					{
+						reported = true;
+						box.Close();
+					}
+				};
+				user.Start();
+				maps.SelectedItem = "river";
+				Ui.Find<Button>(dialog, "dload").PerformClick();
+				Ui.Pump(() => Ui.Find<Button>(dialog, "dload").Enabled);
+
+				Assert.True(reported);
+				Assert.False(dialog.changed);
+				Assert.Empty(Directory.GetFiles("."));
+			}
+		}
+
+		[Fact]
 		public void DownloadBringsTheModuleIntoTheMainWindow()
 		{
 			StartServer();

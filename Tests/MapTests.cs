@@ -97,6 +97,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ShowLeavesOutWhatADrawClassHasNoColourFor()
+		{
+			byte[] bytes = Islands();
+			bytes[12 + 44] = 255;		// Sea, the background's class: no fill
+			bytes[12 + 74 + 44] = 255;	// Land, the islands' class: no fill
+			bytes[208 + 12] = 1;		// the roads take Sea, which has no outline
+			using (Form form = new Form())
+			{
+				MPRControl map = Show(form);
+				map.dataSet = Load(bytes);
+				int back = map.BackColor.ToArgb();
+
+				Assert.Equal(back, ColorAt(map, 10.6, 56.5));	// inside the island, drawn by its outline alone
+				Assert.Equal(back, ColorAt(map, 10.4, 56.5));	// the road undrawn
+				Assert.Equal(Color.FromArgb(200, 0, 0).ToArgb(), ColorAt(map, 10.6, 57.2));	// the town above them
+			}
+		}
+
+		[Fact]
 		public void InitViewFitsTheDataWidth()
 		{
 			using (Form form = new Form())

@@ -94,12 +94,14 @@ public class ViewPort
 
 	public void DrawVectors(Point[] pts, Pen hPen)
 	{
-		hdc.DrawLines(hPen,pts);
+		if (hPen != null)
+			hdc.DrawLines(hPen,pts);
 	}
 
 	public void DrawPoly(Point[] pts, Brush hBrush, Pen hPen)
 	{
-		hdc.FillPolygon(hBrush,pts);
+		if (hBrush != null)
+			hdc.FillPolygon(hBrush,pts);
 		if (hPen != null)
 			hdc.DrawPolygon(hPen,pts);
 	}
@@ -772,7 +774,8 @@ class Layer
 		int i;
 		Brush hBrush;
 
-		// Type 0 is a background that fills the whole map rect, ignoring zoom and objects.
+		// Type 0 is a background that fills the whole map rect, ignoring zoom and objects. A draw
+		// class with no fill colour leaves it unfilled.
 		if (type == 0)
 		{
 			if (dc != null)
@@ -784,7 +787,8 @@ class Layer
 				else
 					hBrush = Brushes.White;
 			}
-			view.hdc.FillRectangle(hBrush,view.map_rect);
+			if (hBrush != null)
+				view.hdc.FillRectangle(hBrush,view.map_rect);
 		}
 		else
 		{

@@ -229,6 +229,8 @@ namespace SelteLin
 
 			protected override void OnMouseMove(MouseEventArgs e)
 			{			
+				base.OnMouseMove(e);
+
 				// The mouse position is only converted when someone is listening.
 				if (coord_change_event_deleg != null) 
 				{

@@ -159,7 +159,7 @@ namespace GeoQuiz
 					new DownloadProgressChangedEventHandler (client_DownloadProgressChanged);
 				client.DownloadFileCompleted += 
 					new System.ComponentModel.AsyncCompletedEventHandler(client_DownloadFileCompleted);
-				client.DownloadFileAsync (new Uri (@"http://maps.example/GeoQuiz/" + module), target);
+				client.DownloadFileAsync (new Uri (@"http://maps.example/GeoQuiz/" + module), target, target);
 			}
 			catch (Exception ex)
 			{
@@ -174,6 +174,14 @@ namespace GeoQuiz
 		{
 			Cursor = prev_cursor;
 			dload.Enabled = true;
+			if (e.Error != null)
+			{
+				// The failed download leaves an empty or partial module behind
+				File.Delete((string)e.UserState);
+				MessageBox.Show ("Error downloading map file:" + e.Error.Message, "Error",
+					MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				return;
+			}
 			changed = true;
 		}
 
