@@ -1,16 +1,6 @@
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Drawing;
-using System.Windows.Forms;
-using System.Drawing.Drawing2D;
-using System.Drawing.Text;
-using System.Drawing.Imaging;
 using System.Text;
 using System.IO;
-using System.IO.Compression;
-using System.IO.Ports;
-using Microsoft.Win32;
-using System.Media;
 
 namespace SelteLin {
 namespace MPR {
