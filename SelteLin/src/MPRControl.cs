@@ -155,8 +155,8 @@ namespace SelteLin
 
 			public void PanUp()
 			{
-				// Subtracting the negated step adds it, so Up raises yoffset and Down lowers it.
-				viewPort.yoffset -= -(int)((viewPort.map_rect.Height/4) / viewPort.zoom_factor);
+				// World y grows north, so Up raises yoffset and Down lowers it.
+				viewPort.yoffset += (int)((viewPort.map_rect.Height/4) / viewPort.zoom_factor);
 				Invalidate();
 			}
 

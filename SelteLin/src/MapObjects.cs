@@ -51,35 +51,31 @@ public class ViewPort
 	public GeoPoint ScrToWorld(Point spt)
 	{
 		// Adjust for non-zero origin of ocean window.
-		Point spt2 = new Point();
 		GeoPoint gpt = new GeoPoint();
 
-		spt2.X = spt.X;
-		spt2.Y = spt.Y;
-
-		spt2.X -= map_rect.Left;
-		spt2.Y -= map_rect.Top;
+		spt.X -= map_rect.Left;
+		spt.Y -= map_rect.Top;
 
 		// Adjust for center of window offset
-		spt2.X -= map_rect.Width >> 1;
-		spt2.Y -= map_rect.Height >> 1;
+		spt.X -= map_rect.Width >> 1;
+		spt.Y -= map_rect.Height >> 1;
 
-		gpt.x = (int)((float)spt2.X/zoom_factor)+xoffset;
+		gpt.x = (int)(spt.X/zoom_factor)+xoffset;
 
 		// Screen point y grows down so we have to adjust for that
-		gpt.y = yoffset-(int)((float)spt2.Y/zoom_factor);
+		gpt.y = yoffset-(int)(spt.Y/zoom_factor);
 
 		return gpt;
 	}
 
 	public int ScrDistToWorld(int d)
 	{
-		return (int)((float)d/zoom_factor);
+		return (int)(d/zoom_factor);
 	}
 
 	public int WorldDistToScr(int d)
 	{
-		return (int)((float)d*zoom_factor);
+		return (int)(d*zoom_factor);
 	}
 
 	public void DrawVectors(Point[] pts, Pen hPen)
@@ -535,11 +531,9 @@ class PolyMapObject : MapObject
 		if (num_pts >= 3)
 		{
 			Point[] pt = new Point[num_pts+1];
-			int num;
-			num = num_pts;
-			for (i = 0; i < num; i++)
+			for (i = 0; i < num_pts; i++)
 				pt[i] = view.WorldToScr(shape_pts[i]);
-			pt[num++] = pt[0];  // Join to first pt
+			pt[num_pts] = pt[0];  // Join to first pt
 			view.DrawPoly(pt,hBrush,hPen);
 		}
 	}
@@ -695,7 +689,7 @@ class CatPointMapObject : MapObject
 		pos.Load(reader);
 
 		if ((flags & 8) != 0)
-			features = (ushort)reader.ReadUInt16();
+			features = reader.ReadUInt16();
 		else
 			features = 0;
 
@@ -790,7 +784,7 @@ class Layer
 				return;
 
 			// Min zoom is determined by the height of window
-			int z = (int)((float)view.map_rect.Height/view.zoom_factor);    
+			int z = (int)(view.map_rect.Height/view.zoom_factor);    
 			// The visible world height is expressed in steps of 9000. Example: height 600 at zoom
 			// 0.0001 is 6000000 units, so z = 666 and the layer draws only if min_zoom is 666 or
 			// more. With min_zoom left at 0, the view must span under 9000 units.
