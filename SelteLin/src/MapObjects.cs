@@ -240,7 +240,7 @@ class LineMapObject : MapObject
 	{
 		byte[] name_bytes;
 
-		name_bytes = reader.ReadBytes(42);
+		name_bytes = reader.ReadBytes(MAX_NAME_LEN);
 		name = System.Text.Encoding.UTF8.GetString(name_bytes,0,MyStrFunc.StrLen(name_bytes));
 		num_pts = reader.ReadInt32();
 		// Bounds the allocation by the bytes left, so a corrupt count cannot request a huge array.
@@ -375,7 +375,7 @@ class PolyMapObject : MapObject
 	{
 		byte[] name_bytes;
 
-		name_bytes = reader.ReadBytes(42);
+		name_bytes = reader.ReadBytes(MAX_NAME_LEN);
 		name = System.Text.Encoding.UTF8.GetString(name_bytes,0,MyStrFunc.StrLen(name_bytes));
 		num_pts = reader.ReadInt32();
 		if (num_pts < 0 || num_pts > reader.BaseStream.Length - reader.BaseStream.Position)
@@ -676,7 +676,7 @@ class CatPointMapObject : MapObject
 	{
 		byte[] name_bytes;
 
-		name_bytes = reader.ReadBytes(42);
+		name_bytes = reader.ReadBytes(MAX_NAME_LEN);
 		name = System.Text.Encoding.UTF8.GetString(name_bytes,0,MyStrFunc.StrLen(name_bytes));
 		category = reader.ReadByte();
 		sub_type = reader.ReadByte();
