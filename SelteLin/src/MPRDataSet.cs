@@ -52,7 +52,7 @@ public class MPRDataSet
 			if (layer.type < 1 || layer.type > 3)
 				continue;
 
-			layer.num_objs = layer.CountWork(reader);
+			layer.num_objs = layer.CountObjs(reader);
 			uint[] offsets = new uint[layer.num_objs];
 			for (i = 0; i < layer.num_objs; i++)
 				offsets[i] = reader.ReadUInt32();

@@ -851,7 +851,7 @@ class Layer
 	/// Example: if the word 4 bytes before oLayerIndex holds 404, the layer has 100 four-byte
 	/// entries.
 	/// </summary>
-	public int CountWork(BinaryReader reader)
+	public int CountObjs(BinaryReader reader)
 	{
 		reader.BaseStream.Seek(oLayerIndex-4,SeekOrigin.Begin);
 
